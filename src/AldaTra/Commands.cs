@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -130,7 +131,7 @@ namespace AldaTra
                         {
                             StartInfo = new ProcessStartInfo
                             {
-                                FileName = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"JalteRioUI\JalteRio UI.exe",
+                                FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "JalteRioUI", "JalteRio UI.exe"),
                                 Arguments = splitCommand[1],
                                 UseShellExecute = false,
                                 CreateNoWindow = true

@@ -38,7 +38,7 @@ namespace AldaTra
             try
             {
                 Ping myPing = new Ping();
-                String host = "google.com";
+                String host = Settings.networkCheckHost;
                 int timeout = 1000;
                 PingReply reply = myPing.Send(host, timeout);
                 if (reply != null)

@@ -27,5 +27,6 @@ namespace AldaTra
         public static int terminalId;
         public static bool networkConnected = true;
         public static bool isHeadless = false;
+        public static string networkCheckHost = "google.com";
     }
 }

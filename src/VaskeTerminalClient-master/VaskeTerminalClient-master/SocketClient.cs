@@ -76,7 +76,7 @@ namespace AldaTra
                     {
                         throw new IOException("Connection closed by server");
                     }
-                    string message = Encoding.ASCII.GetString(data, 0, bytes);
+                    string message = Encoding.UTF8.GetString(data, 0, bytes);
                     string[] parts = message.Split(';');
                     if (parts[0] == "IDENTIFY")
                     {
