@@ -185,15 +185,15 @@ namespace Phidget22
         }
 
         // A reading is delivered when it is the first one or differs from the last one delivered by at least the change trigger
-        internal bool Changed(double value, double changeTrigger)
+        internal void RaiseChange<T>(EventHandler<T> handler, double value, double changeTrigger, T args)
         {
             if (hasLastValue && Math.Abs(value - lastValue) < changeTrigger)
             {
-                return false;
+                return;
             }
             hasLastValue = true;
             lastValue = value;
-            return true;
+            handler?.Invoke(this, args);
         }
 
         internal static double Number(string value)
@@ -247,10 +247,7 @@ namespace Phidget22
         internal override void Receive(string value)
         {
             double voltage = Number(value);
-            if (Changed(voltage, VoltageChangeTrigger))
-            {
-                VoltageChange?.Invoke(this, new VoltageInputVoltageChangeEventArgs { Voltage = voltage });
-            }
+            RaiseChange(VoltageChange, voltage, VoltageChangeTrigger, new VoltageInputVoltageChangeEventArgs { Voltage = voltage });
         }
     }
 
@@ -263,10 +260,7 @@ namespace Phidget22
         internal override void Receive(string value)
         {
             double voltageRatio = Number(value);
-            if (Changed(voltageRatio, VoltageRatioChangeTrigger))
-            {
-                VoltageRatioChange?.Invoke(this, new VoltageRatioInputVoltageRatioChangeEventArgs { VoltageRatio = voltageRatio });
-            }
+            RaiseChange(VoltageRatioChange, voltageRatio, VoltageRatioChangeTrigger, new VoltageRatioInputVoltageRatioChangeEventArgs { VoltageRatio = voltageRatio });
         }
     }
 
@@ -279,10 +273,7 @@ namespace Phidget22
         internal override void Receive(string value)
         {
             double temperature = Number(value);
-            if (Changed(temperature, TemperatureChangeTrigger))
-            {
-                TemperatureChange?.Invoke(this, new TemperatureSensorTemperatureChangeEventArgs { Temperature = temperature });
-            }
+            RaiseChange(TemperatureChange, temperature, TemperatureChangeTrigger, new TemperatureSensorTemperatureChangeEventArgs { Temperature = temperature });
         }
     }
 
@@ -295,10 +286,7 @@ namespace Phidget22
         internal override void Receive(string value)
         {
             int distance = (int)Math.Round(Number(value));
-            if (Changed(distance, DistanceChangeTrigger))
-            {
-                DistanceChange?.Invoke(this, new DistanceSensorDistanceChangeEventArgs { Distance = distance });
-            }
+            RaiseChange(DistanceChange, distance, DistanceChangeTrigger, new DistanceSensorDistanceChangeEventArgs { Distance = distance });
         }
     }
 
