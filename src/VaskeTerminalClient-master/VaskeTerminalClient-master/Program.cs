@@ -50,7 +50,8 @@ namespace AldaTra
 
             if (mainForm == null)
             {
-                Thread.Sleep(Timeout.Infinite);
+                // A message loop without a window: the first post's await resumes on this thread
+                Application.Run();
             }
             else
             {
