@@ -77,14 +77,15 @@ namespace AldaTra
             foreach (KeyValuePair<string, string> kvp in moxaInputPorts)
             {
                 string ipAddress = kvp.Key.Split(';')[0];
+                int channelsToRead = Convert.ToInt32(kvp.Key.Split(';')[1]) + 1; // channels 0 up to the highest configured one are read
 
                 if (ipCounts.ContainsKey(ipAddress))
                 {
-                    ipCounts[ipAddress]++;
+                    ipCounts[ipAddress] = Math.Max(ipCounts[ipAddress], channelsToRead);
                 }
                 else
                 {
-                    ipCounts[ipAddress] = 1;
+                    ipCounts[ipAddress] = channelsToRead;
                 }
             }
 
@@ -107,6 +108,10 @@ namespace AldaTra
                     {
                         for (i = 0; i < nCount; i++)
                         {
+                            if (moxaInputPorts.ContainsKey(kvp.Key + ";" + Convert.ToString(i)) == false)
+                            {
+                                continue; // a channel between the configured ones
+                            }
                             String value;
 
                             if ((pBuf[0] & ((uint)1 << i)) == 0)

@@ -11,7 +11,7 @@ namespace JalteRio.Tests
             Peer server = Client.Server;
             Peer deviceSide = new Peer("127.0.0.21", 502);
             server.Send("CONFIG;{\"moxaNetworkServers\":[{\"ipAddress\":\"127.0.0.21\",\"loginPassword\":\"\"}],"
-                + "\"moxaInputPorts\":[{\"ipAddress\":\"127.0.0.21\",\"channel\":0},{\"ipAddress\":\"127.0.0.21\",\"channel\":1}],"
+                + "\"moxaInputPorts\":[{\"ipAddress\":\"127.0.0.21\",\"channel\":0},{\"ipAddress\":\"127.0.0.21\",\"channel\":1},{\"ipAddress\":\"127.0.0.21\",\"channel\":3}],"
                 + "\"moxaOutputPorts\":[{\"ipAddress\":\"127.0.0.21\",\"channel\":2}]}");
             Assert.True(Client.WaitForLog("Successfully connected to Moxa network server with IP 127.0.0.21."));
             server.Send("MOXATEST");
@@ -32,11 +32,14 @@ namespace JalteRio.Tests
             Assert.True(deviceSide.WaitFor("DO 5 0 3\n"));
 
             Assert.True(server.WaitFor("UPDATEMOXADIGITALVALUE;127.0.0.21-1;OFF"));
-            deviceSide.Send("2\n");
+            Assert.True(server.WaitFor("UPDATEMOXADIGITALVALUE;127.0.0.21-3;OFF"));
+            deviceSide.Send("10\n");
             Assert.True(server.WaitFor("UPDATEMOXADIGITALVALUE;127.0.0.21-1;ON"));
+            Assert.True(server.WaitFor("UPDATEMOXADIGITALVALUE;127.0.0.21-3;ON"));
             System.Threading.Thread.Sleep(2500);
             Assert.Equal(1, server.Count("UPDATEMOXADIGITALVALUE;127.0.0.21-1;ON"));
             Assert.Equal(1, server.Count("UPDATEMOXADIGITALVALUE;127.0.0.21-0;OFF"));
+            Assert.Equal(0, server.Count("UPDATEMOXADIGITALVALUE;127.0.0.21-2;"));
 
             server.Send("OPENMOXAOUTPUTPORT;127.0.0.29;1;0");
             Assert.True(server.WaitFor("LOGERROR;Unable to change state for output port with address 127.0.0.29-1"));
