@@ -41,6 +41,11 @@ namespace AldaTra
                 String host = Settings.networkCheckHost;
                 int timeout = 1000;
                 PingReply reply = myPing.Send(host, timeout);
+                // A ping that times out or finds no route answers without an exception: the network is down all the same
+                if (reply.Status != IPStatus.Success)
+                {
+                    throw new PingException("Ping to " + host + " failed: " + reply.Status);
+                }
                 if (reply != null)
                 {
                     if (Settings.networkConnected == false)
