@@ -2,6 +2,7 @@ using AldaTra;
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -19,6 +20,32 @@ namespace JalteRio.Tests
             Assert.True(server.WaitFor("GETCONFIG"));
             server.Send("HANDSHAKECHECK");
             Assert.True(Client.WaitForLog("Unknown command received: HANDSHAKECHECK"));
+        }
+
+        [Fact]
+        public void DroppedSocketLinkIsOpenedAgainOnceThoughBothReconnectLoopsTry()
+        {
+            Peer server = Client.Server;
+            int connections = server.Connections;
+            try
+            {
+                Settings.primaryServerPortNumber = Peer.ClosedPort();
+                server.Drop();
+                Assert.True(Client.WaitForLog("Error: Connection refused"));
+                lock (Console.Out)
+                {
+                    // Holding the log stalls each attempt at its first line: within 5 s the start loop and the dropped link's receive thread both wait there
+                    Settings.primaryServerPortNumber = server.Port;
+                    Thread.Sleep(5500);
+                }
+                Assert.True(Client.Eventually(() => server.Connections > connections));
+                Thread.Sleep(1000);
+                Assert.Equal(connections + 1, server.Connections);
+            }
+            finally
+            {
+                Settings.primaryServerPortNumber = server.Port;
+            }
         }
 
         [Fact]

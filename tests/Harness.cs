@@ -30,14 +30,33 @@ namespace JalteRio.Tests
 
         public string Received { get { lock (received) return received.ToString(); } }
 
+        // How many times the client has connected
+        public int Connections { get; private set; }
+
         private void Accept()
         {
-            client = listener.AcceptTcpClient();
+            try
+            {
+                while (true)
+                {
+                    TcpClient next = listener.AcceptTcpClient();
+                    client = next;
+                    Connections++;
+                    new Thread(() => Read(next)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        private void Read(TcpClient from)
+        {
             byte[] data = new byte[8192];
             int bytes;
             try
             {
-                while ((bytes = client.GetStream().Read(data, 0, data.Length)) > 0)
+                while ((bytes = from.GetStream().Read(data, 0, data.Length)) > 0)
                 {
                     lock (received) received.Append(Encoding.UTF8.GetString(data, 0, bytes));
                 }
@@ -67,6 +86,12 @@ namespace JalteRio.Tests
             int count = 0;
             for (int i = all.IndexOf(text); i >= 0; i = all.IndexOf(text, i + 1)) count++;
             return count;
+        }
+
+        // Drops the client's link from this side, as a server that goes away does
+        public void Drop()
+        {
+            client.Close();
         }
 
         public void Close()
@@ -103,6 +128,7 @@ namespace JalteRio.Tests
             Settings.apiKey = "test-key";
             Settings.isHeadless = true;
             SocketClient.TryConnect();
+            new Thread(SocketClient.StartSocketClient) { IsBackground = true }.Start();
         }
 
         public static string Log { get { lock (syncLog) return log.ToString(); } }

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Net.NetworkInformation;
 
@@ -27,6 +28,8 @@ namespace AldaTra
             }
         }
 
+        // One attempt at a time: the start loop and a dropped link's receive thread both try to connect
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void TryConnect()
         {
             if (isConnected == true)
@@ -97,7 +100,7 @@ namespace AldaTra
             {
                 Logging.WriteLog(1, "Error: " + e.Message, "info");
                 isConnected = false;
-                while (true)
+                while (isConnected == false)
                 {
                     if (isConnected == false && tryToConnect == true)
                     {
