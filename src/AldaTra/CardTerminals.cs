@@ -1,5 +1,3 @@
-using Phidget22.Events;
-
 namespace AldaTra
 {
     class CardTerminals

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq.Expressions;
-using System.Runtime.Serialization.Json;
-using System.Windows.Forms;
 using Phidget22.Events;
 
 namespace AldaTra

@@ -1,16 +1,4 @@
-using baxi.net;
-using Phidget22;
-using Phidget22.Events;
 using System;
-using System.IO.Pipes;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Net.WebSockets;
-using System.Runtime.CompilerServices;
-using System.Timers;
-using System.Windows;
-using System.Windows.Forms;
-using AldaTra;
 
 namespace AldaTra
 {

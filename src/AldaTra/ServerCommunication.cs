@@ -1,7 +1,5 @@
 using System;
-using System.Data.SqlClient;
 using System.Net.NetworkInformation;
-using System.Windows.Forms;
 
 namespace AldaTra
 {

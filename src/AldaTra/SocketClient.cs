@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Net.NetworkInformation;
 
 namespace AldaTra
 {
