@@ -77,7 +77,7 @@ namespace AldaTra
                     }
                     else if (splitCommand[0] == "PULSEMOXAOUTPUTPORT")
                     {
-                        string moxaName = Convert.ToString(splitCommand[1]);
+                        string moxaName = splitCommand[1];
                         int port = Convert.ToInt32(splitCommand[2]);
                         int numberTimeActivated = Convert.ToInt32(splitCommand[3]);
                         int timeBetweenActivations = Convert.ToInt32(splitCommand[4]);
@@ -130,7 +130,7 @@ namespace AldaTra
                         {
                             StartInfo = new ProcessStartInfo
                             {
-                                FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "JalteRioUI", "JalteRio UI.exe"),
+                                FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JalteRioUI", "JalteRio UI.exe"),
                                 Arguments = splitCommand[1],
                                 UseShellExecute = false,
                                 CreateNoWindow = true

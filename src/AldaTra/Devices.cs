@@ -51,7 +51,7 @@ namespace AldaTra
             int deviceSerialNumber = Convert.ToInt32(device.serialNumber);
             int deviceHubAddress = Convert.ToInt32(device.hubPort);
             int devicePort = Convert.ToInt32(device.channel);
-            String deviceAddress = Convert.ToString(deviceSerialNumber + "-" + deviceHubAddress + "-" + devicePort);
+            String deviceAddress = deviceSerialNumber + "-" + deviceHubAddress + "-" + devicePort;
             try
             {
                 int deviceSerial = Convert.ToInt32(deviceSerialNumber.ToString() + deviceHubAddress.ToString() + devicePort.ToString());
@@ -383,7 +383,7 @@ namespace AldaTra
                 int deviceSerialNumber = deviceSender.DeviceSerialNumber;
                 int deviceHubAddress = deviceSender.HubPort;
                 int devicePort = deviceSender.Channel;
-                String deviceAddress = Convert.ToString(deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString());
+                String deviceAddress = deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString();
                 double deviceValue = e.Voltage;
                 if (inputPortValues.ContainsKey(deviceAddress)){
                     inputPortValues[deviceAddress] = Convert.ToString(deviceValue);
@@ -410,13 +410,13 @@ namespace AldaTra
                 int deviceSerialNumber = deviceSender.DeviceSerialNumber;
                 int deviceHubAddress = deviceSender.HubPort;
                 int devicePort = deviceSender.Channel;
-                String deviceAddress = Convert.ToString(deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString());
+                String deviceAddress = deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString();
                 String deviceValue = Convert.ToString(e.State);
                 if (inputPortValues.ContainsKey(deviceAddress)){
-                    inputPortValues[deviceAddress] = Convert.ToString(deviceValue);
+                    inputPortValues[deviceAddress] = deviceValue;
                 }
                 else{
-                    inputPortValues.Add(deviceAddress, Convert.ToString(deviceValue));
+                    inputPortValues.Add(deviceAddress, deviceValue);
                 }
                 if (inputPortCounters.ContainsKey(deviceAddress)){
                     if(e.State == true){
@@ -432,7 +432,7 @@ namespace AldaTra
                     }
                 }
                 else{
-                    ServerCommunication.SendRequest("UPDATEDIGITALVALUE;" + deviceAddress + ";" + Convert.ToString(deviceValue));
+                    ServerCommunication.SendRequest("UPDATEDIGITALVALUE;" + deviceAddress + ";" + deviceValue);
                     Logging.WriteLog(2, "Value from digital input port " + Convert.ToString(deviceHubAddress) + "-" + Convert.ToString(devicePort) + " on device with serial number " + Convert.ToString(deviceSerialNumber) + " changed to " + deviceValue + ".", "info");
                 }
             }
@@ -452,7 +452,7 @@ namespace AldaTra
                 int deviceSerialNumber = deviceSender.DeviceSerialNumber;
                 int deviceHubAddress = deviceSender.HubPort;
                 int devicePort = deviceSender.Channel;
-                String deviceAddress = Convert.ToString(deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString());
+                String deviceAddress = deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString();
                 double deviceValue = e.Temperature;
                 if (inputPortValues.ContainsKey(deviceAddress)){
                     inputPortValues[deviceAddress] = Convert.ToString(deviceValue);
@@ -479,13 +479,13 @@ namespace AldaTra
                 int deviceSerialNumber = deviceSender.DeviceSerialNumber;
                 int deviceHubAddress = deviceSender.HubPort;
                 int devicePort = deviceSender.Channel;
-                String deviceAddress = Convert.ToString(deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString());
+                String deviceAddress = deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString();
                 double deviceChangeTrigger = Convert.ToDouble(deviceSender.DistanceChangeTrigger);
-                if (inputPortChangeTriggers.ContainsKey(Convert.ToString(deviceAddress))){
-                    inputPortChangeTriggers[Convert.ToString(deviceAddress)] = Convert.ToString(deviceChangeTrigger);
+                if (inputPortChangeTriggers.ContainsKey(deviceAddress)){
+                    inputPortChangeTriggers[deviceAddress] = Convert.ToString(deviceChangeTrigger);
                 }
                 else{
-                    inputPortChangeTriggers.Add(Convert.ToString(deviceAddress), Convert.ToString(deviceChangeTrigger));
+                    inputPortChangeTriggers.Add(deviceAddress, Convert.ToString(deviceChangeTrigger));
                 }
                 double deviceValue = e.Distance;
                 if (inputPortValues.ContainsKey(deviceAddress)){
@@ -540,7 +540,7 @@ namespace AldaTra
                 int deviceSerialNumber = deviceSender.DeviceSerialNumber;
                 int deviceHubAddress = deviceSender.HubPort;
                 int devicePort = deviceSender.Channel;
-                String deviceAddress = Convert.ToString(deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString());
+                String deviceAddress = deviceSerialNumber.ToString() + "-" + deviceHubAddress.ToString() + "-" + devicePort.ToString();
                 double deviceValue = e.VoltageRatio;
                 if (inputPortValues.ContainsKey(deviceAddress)){
                     inputPortValues[deviceAddress] = Convert.ToString(deviceValue);

@@ -19,7 +19,7 @@ namespace AldaTra
             if ((Settings.fullJsonExternalConfig.moxaNetworkServers) != null)
             {
                 Logging.WriteLog(2, "----------", "info");
-                Logging.WriteLog(2, $"Connecting to Moxa network servers...", "info");
+                Logging.WriteLog(2, "Connecting to Moxa network servers...", "info");
                 Logging.WriteLog(2, "----------", "info");
 
                 foreach (var moxaServer in Settings.fullJsonExternalConfig.moxaNetworkServers)
@@ -125,8 +125,8 @@ namespace AldaTra
 
                             if(moxaInputPorts[kvp.Key + ";" + Convert.ToString(i)] != value)
                             {
-                                ServerCommunication.SendRequest("UPDATEMOXADIGITALVALUE;" + Convert.ToString(kvp.Key) + "-" + Convert.ToString(i) + ";" + Convert.ToString(value));
-                                Logging.WriteLog(2, "Moxa input port with address " + Convert.ToString(kvp.Key) + ";" + Convert.ToString(i) + " changed state to " + Convert.ToString(value) + "", "info");
+                                ServerCommunication.SendRequest("UPDATEMOXADIGITALVALUE;" + kvp.Key + "-" + Convert.ToString(i) + ";" + value);
+                                Logging.WriteLog(2, "Moxa input port with address " + kvp.Key + ";" + Convert.ToString(i) + " changed state to " + value, "info");
                             }
                             moxaInputPorts[kvp.Key + ";" + Convert.ToString(i)] = value;
                         }
@@ -134,7 +134,7 @@ namespace AldaTra
                 }
                 catch (Exception ex)
                 {
-                    Logging.WriteLog(1, "ERROR: Unable to read moxa input port state for port with address " + Convert.ToString(kvp.Key) + ";" + kvp.Value.ToString() + " due to the following reason:", "error");
+                    Logging.WriteLog(1, "ERROR: Unable to read moxa input port state for port with address " + kvp.Key + ";" + kvp.Value.ToString() + " due to the following reason:", "error");
                     Logging.WriteLog(1, ex.Message, "error");
                 }
             }
@@ -144,13 +144,13 @@ namespace AldaTra
         {
             foreach(KeyValuePair<string, string> kvp in moxaInputPorts)
             {
-                Logging.WriteLog(2, kvp.Key + " - " + kvp.Value + "", "info");
+                Logging.WriteLog(2, kvp.Key + " - " + kvp.Value, "info");
             }
         }
 
         public static void ChangeStateOnOutputPort(string ipAddress, int channel, bool state, int closeAfter)
         {
-            String MoxaAddress = Convert.ToString(ipAddress + "-" + channel.ToString());
+            String MoxaAddress = ipAddress + "-" + channel.ToString();
 
             byte nStartAddr;
             byte nCount;
@@ -176,8 +176,8 @@ namespace AldaTra
                 if (ret == 0)
                 {
 
-                    ServerCommunication.SendRequest("UPDATEMOXAOUTPUTVALUE;" + MoxaAddress + ";" + Convert.ToString(state) + "");
-                    Logging.WriteLog(2, "Successfully changed state to " + Convert.ToString(state) + " for Moxa output port with address " + Convert.ToString(MoxaAddress) + ".", "success");
+                    ServerCommunication.SendRequest("UPDATEMOXAOUTPUTVALUE;" + MoxaAddress + ";" + Convert.ToString(state));
+                    Logging.WriteLog(2, "Successfully changed state to " + Convert.ToString(state) + " for Moxa output port with address " + MoxaAddress + ".", "success");
 
                     if (state == true && closeAfter != 0)
                     {
@@ -198,7 +198,7 @@ namespace AldaTra
             }
             catch (Exception ex)
             {
-                ServerCommunication.SendRequest("LOGERROR;Unable to change state for output port with address " + MoxaAddress + " due to the following reason: " + ex.Message + "");
+                ServerCommunication.SendRequest("LOGERROR;Unable to change state for output port with address " + MoxaAddress + " due to the following reason: " + ex.Message);
                 Logging.WriteLog(1, "ERROR: Unable to change state for moxa output port with address " + MoxaAddress + " due to the following reason:", "error");
                 Logging.WriteLog(1, ex.Message, "error");
             }

@@ -37,7 +37,7 @@ namespace AldaTra
                 }
                 catch (PhidgetException ex)
                 {
-                    ServerCommunication.SendRequest("LOGERROR;Unable to connect to network server with IP " + ipAddress + " due to the following error: " + Convert.ToString(ex.Message));
+                    ServerCommunication.SendRequest("LOGERROR;Unable to connect to network server with IP " + ipAddress + " due to the following error: " + ex.Message);
                     Logging.WriteLog(1, "ERROR: Unable to connect to network server with IP " + ipAddress + " due to the following error:", "error");
                     Logging.WriteLog(1, ex.Message, "error");
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using Phidget22;
 
 namespace AldaTra
 {
@@ -9,18 +8,18 @@ namespace AldaTra
         public static void ChangeStateOnOutputPort(int serialNumber, int hubPort, int channel, bool state, int closeAfter)
         {
             int deviceAddress = Convert.ToInt32(serialNumber.ToString() + hubPort.ToString() + channel.ToString());
-            string formattedDeviceAddress = Convert.ToString(serialNumber.ToString() + "-" + hubPort.ToString() + "-" + channel.ToString());
+            string formattedDeviceAddress = serialNumber.ToString() + "-" + hubPort.ToString() + "-" + channel.ToString();
 
             try
             {
-                if (((Phidget)Devices.outputDevices[deviceAddress]).Attached)
+                if (Devices.outputDevices[deviceAddress].Attached)
                 {
                     Devices.outputDevices[deviceAddress].State = state;
                     if (state && closeAfter != 0)
                     {
                         System.Timers.Timer timer = new System.Timers.Timer
                         {
-                            Interval = (double)closeAfter,
+                            Interval = closeAfter,
                             AutoReset = false
 
                         };
@@ -64,7 +63,7 @@ namespace AldaTra
                 {
                     System.Timers.Timer timer = new System.Timers.Timer
                     {
-                        Interval = (double)lastTimerInterval,
+                        Interval = lastTimerInterval,
                         AutoReset = false
                     };
 
