@@ -30,9 +30,9 @@ namespace AldaTra
                             int kitId = Convert.ToInt32(splitCommand[1]);
                             int deviceID = Convert.ToInt32(splitCommand[2]);
                             int portID = Convert.ToInt32(splitCommand[3]);
-                            int numberTimeActivated = Convert.ToInt32(splitCommand[4]);
+                            int closeAfter = Convert.ToInt32(splitCommand[4]);
 
-                            OutputPorts.ChangeStateOnOutputPort(kitId, deviceID, portID, true, numberTimeActivated);
+                            OutputPorts.ChangeStateOnOutputPort(kitId, deviceID, portID, true, closeAfter);
                         }
                     }
                     else if (splitCommand[0] == "CLOSEOUTPUTPORT")
@@ -61,10 +61,10 @@ namespace AldaTra
                             int kitId = Convert.ToInt32(splitCommand[1]);
                             int deviceID = Convert.ToInt32(splitCommand[2]);
                             int portID = Convert.ToInt32(splitCommand[3]);
-                            int numberTimeActivated = Convert.ToInt32(splitCommand[4]);
-                            int timeBetweenActivations = Convert.ToInt32(splitCommand[5]);
+                            int closeAfter = Convert.ToInt32(splitCommand[4]);
+                            int numPulses = Convert.ToInt32(splitCommand[5]);
 
-                            OutputPorts.PulseOutputPort(kitId, deviceID, portID, numberTimeActivated, timeBetweenActivations);
+                            OutputPorts.PulseOutputPort(kitId, deviceID, portID, closeAfter, numPulses);
                         }
                     }
                     else if (splitCommand[0] == "OPENMOXAOUTPUTPORT")
@@ -79,10 +79,10 @@ namespace AldaTra
                     {
                         string moxaName = splitCommand[1];
                         int port = Convert.ToInt32(splitCommand[2]);
-                        int numberTimeActivated = Convert.ToInt32(splitCommand[3]);
-                        int timeBetweenActivations = Convert.ToInt32(splitCommand[4]);
+                        int closeAfter = Convert.ToInt32(splitCommand[3]);
+                        int numPulses = Convert.ToInt32(splitCommand[4]);
 
-                        Moxa.PulseOutputPort(moxaName, port, numberTimeActivated, timeBetweenActivations);
+                        Moxa.PulseOutputPort(moxaName, port, closeAfter, numPulses);
                     }
                     else if (splitCommand[0] == "PRINTINPUTPORTVALUES")
                     {
