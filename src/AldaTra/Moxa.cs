@@ -155,8 +155,8 @@ namespace AldaTra
             byte nStartAddr;
             byte nCount;
 
-            nStartAddr = 0;
-            nCount = Convert.ToByte(channel);
+            nCount = 0;
+            nStartAddr = Convert.ToByte(channel);
 
             UInt32 nBufOut;
 
@@ -171,7 +171,7 @@ namespace AldaTra
 
             try
             {
-                ret = MXIO_CS.E1K_DO_Writes(NetworkServers.MoxaNetworkServers[ipAddress], nCount, nStartAddr, nBufOut);
+                ret = MXIO_CS.E1K_DO_Writes(NetworkServers.MoxaNetworkServers[ipAddress], nStartAddr, nCount, nBufOut);
                 CheckErr(ret, "E1K_DO_Writes");
                 if (ret == 0)
                 {
